@@ -67,9 +67,9 @@ namespace Aquarius
 
         /// <summary>
         /// Show and OnSelect do nothing unless every argument is set and the title, cancel text and
-        /// item list are non-empty. OnCancel is not checked, yet OnSelect calls it.
+        /// item list are non-empty, OnCancel included, since OnSelect calls it.
         /// </summary>
-        private bool Initialized { get { return _OnSelect != null && _OnSelect.OnSelect != null && _Context != null && !string.IsNullOrEmpty(_Title) && !string.IsNullOrEmpty(_Cancel) && _Items != null && _Items.Length > 0 && _OnConfirm != null && _Cancel != null; } }
+        private bool Initialized { get { return _OnSelect != null && _OnSelect.OnSelect != null && _Context != null && !string.IsNullOrEmpty(_Title) && !string.IsNullOrEmpty(_Cancel) && _Items != null && _Items.Length > 0 && _OnConfirm != null && _OnCancel != null; } }
 
         public AppSingleDlg(Activity Context, string Title, string Cancel, string[] Items, Action<string> OnConfirm, Action OnCancel)
         {

@@ -6,6 +6,7 @@ using Android.Locations;
 using Android.OS;
 using Android.Util;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -439,7 +440,8 @@ namespace Parking_Assistant
                     double latitude = 0d, longitude = 0d;
 
                     // 将字符串数据转换成double型数据，若转换成功，则有效化当前位置
-                    if (double.TryParse(arry[0], out latitude) && double.TryParse(arry[1], out longitude))
+                    if (double.TryParse(arry[0], NumberStyles.Float, CultureInfo.InvariantCulture, out latitude) &&
+                        double.TryParse(arry[1], NumberStyles.Float, CultureInfo.InvariantCulture, out longitude))
                     {
                         Latitude = latitude;
                         Longitude = longitude;
@@ -504,13 +506,13 @@ namespace Parking_Assistant
         {
             if (string.IsNullOrEmpty(format))
             {
-                // Uses the current culture, so in a locale with a comma decimal separator the
-                // output has extra commas and the string constructor cannot read it back.
-                return Latitude.ToString().Trim() + "," + Longitude.ToString().Trim();
+                // Uses the invariant culture, so the text is the same in every locale and the
+                // string constructor can read it back.
+                return Latitude.ToString(CultureInfo.InvariantCulture).Trim() + "," + Longitude.ToString(CultureInfo.InvariantCulture).Trim();
             }
             else
             {
-                return Latitude.ToString(format).Trim() + "," + Longitude.ToString(format).Trim();
+                return Latitude.ToString(format, CultureInfo.InvariantCulture).Trim() + "," + Longitude.ToString(format, CultureInfo.InvariantCulture).Trim();
             }
         }
 
