@@ -29,7 +29,7 @@ namespace Android.App
     public class Application : Context
     {
         private static readonly Application instance = new Application();
-        public static new Context Context { get { return instance; } }
+        public static Context Context { get { return instance; } }
         internal static Application Instance { get { return instance; } }
     }
 
