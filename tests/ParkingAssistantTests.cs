@@ -165,5 +165,7 @@ public class ParkingAssistantTests : IDisposable
         host.StopService(new Intent(host, typeof(MainService)));
         Assert.InRange(watch.ElapsedMilliseconds, 1400, 4000);
         Assert.False(AppAlarm.Receiving);
+        // The aborted download's catch still toasts and sounds; let it finish before the next test.
+        Device.WaitFor(l => l.StartsWith("[speaker]"), 3000);
     }
 }
