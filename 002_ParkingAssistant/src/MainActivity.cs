@@ -45,7 +45,7 @@ namespace Parking_Assistant
                 case MainService.Behavior.GetStreetView:
                 case MainService.Behavior.UpdateStreetView:
                     byte[] picture = (byte[])data;
-                    RunOnUiThread(() => _streetView.SetImageBitmap(BitmapFactory.DecodeByteArray(picture, 0, picture.Length)));
+                    _streetView.SetImageBitmap(BitmapFactory.DecodeByteArray(picture, 0, picture.Length));
                     break;
 
                 case MainService.Behavior.SetAlarm:

@@ -17,9 +17,9 @@ static class Program
     {
         string gps = null, network = null, url = null;
         long alarm = 0;
-        for (int i = 0; i + 1 < args.Length; i += 2)
+        for (int i = 0; i < args.Length; i += 2)
         {
-            switch (args[i])
+            switch (i + 1 < args.Length ? args[i] : "")
             {
                 case "--gps": gps = args[i + 1]; break;
                 case "--network": network = args[i + 1]; break;
