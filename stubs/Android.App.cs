@@ -60,7 +60,7 @@ namespace Android.App
     }
 
     [Flags]
-    public enum NotificationDefaults { All = -1, Sound = 1, Vibrate = 2, Lights = 4 }
+    public enum NotificationDefaults { All = -1 }
 
     [Flags]
     public enum NotificationFlags { AutoCancel = 16 }
@@ -94,7 +94,7 @@ namespace Android.App
     }
 
     [Flags]
-    public enum PendingIntentFlags { UpdateCurrent = 0x08000000, CancelCurrent = 0x10000000, NoCreate = 0x20000000, OneShot = 0x40000000 }
+    public enum PendingIntentFlags { UpdateCurrent = 0x08000000, CancelCurrent = 0x10000000 }
 
     public sealed class PendingIntent : Java.Lang.Object
     {

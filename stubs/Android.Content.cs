@@ -15,7 +15,7 @@ using Android.Telephony;
 namespace Android.Content
 {
     [Flags]
-    public enum ActivityFlags { ClearTop = 0x04000000, NewTask = 0x10000000, SingleTop = 0x20000000 }
+    public enum ActivityFlags { ClearTop = 0x04000000, SingleTop = 0x20000000 }
 
     public class Context : Java.Lang.Object
     {

@@ -11,7 +11,7 @@ namespace Android.Media
     public enum RingerMode { Silent = 0, Vibrate = 1, Normal = 2 }
 
     [Flags]
-    public enum VolumeNotificationFlags { ShowUi = 1, PlaySound = 4 }
+    public enum VolumeNotificationFlags { ShowUi = 1 }
 
     /// <summary>The device's stream volumes and ringer mode, starting from Android's defaults.</summary>
     public class AudioManager : Java.Lang.Object

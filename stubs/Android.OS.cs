@@ -62,7 +62,7 @@ namespace Android.OS
     }
 
     [Flags]
-    public enum WakeLockFlags { Partial = 1, ScreenDim = 6, ScreenBright = 10, Full = 26, AcquireCausesWakeup = 0x10000000 }
+    public enum WakeLockFlags { ScreenBright = 10, AcquireCausesWakeup = 0x10000000 }
 
     public class PowerManager : Java.Lang.Object
     {

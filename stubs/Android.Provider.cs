@@ -53,7 +53,6 @@ namespace Android.Database
 {
     public interface ICursor : IDisposable
     {
-        int Count { get; }
         bool IsAfterLast { get; }
         bool MoveToFirst();
         bool MoveToNext();
@@ -71,7 +70,6 @@ namespace Android.Database
         public MatrixCursor(string[] columnNames) { _columns = columnNames; }
         public void AddRow(object[] columnValues) { _rows.Add(columnValues); }
 
-        public int Count { get { return _rows.Count; } }
         public bool IsAfterLast { get { return _rows.Count == 0 || _position >= _rows.Count; } }
         public bool MoveToFirst() { _position = 0; return _rows.Count > 0; }
         public bool MoveToNext() { _position = Math.Min(_position + 1, _rows.Count); return _position < _rows.Count; }
