@@ -42,7 +42,6 @@ namespace Android.Content
             }
         }
 
-        public string PackageName { get { return ApplicationInfo.PackageName; } }
         public ApplicationInfo ApplicationInfo { get { return new ApplicationInfo(); } }
         public PackageManager PackageManager { get { return new PackageManager(); } }
         public Resources Resources { get { return new Resources(); } }
