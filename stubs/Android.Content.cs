@@ -215,10 +215,10 @@ namespace Android.Content
             var row = new Dictionary<string, object>(values.Values);
             lock (tables)
             {
-                row[Provider.BaseColumns.Id] = ++lastId;
                 Table(uri.ToString()).Add(row);
+                row[Provider.BaseColumns.Id] = ++lastId;
             }
-            return Net.Uri.Parse(uri + "/" + lastId);
+            return Net.Uri.Parse(uri + "/" + row[Provider.BaseColumns.Id]);
         }
 
         /// <summary>Takes a URI that may end in a row id, and a selection of the form "column = ?".</summary>
