@@ -37,19 +37,18 @@ namespace Android.Locations
     }
 
     /// <summary>
-    /// Keeps the listeners per provider for the whole device; disposing a manager drops the ones
-    /// registered through it. SetTestProviderLocation is how a host feeds a fix, as on a device.
+    /// Keeps the listeners per provider for the whole device until RemoveUpdates drops them; disposing a
+    /// manager does not. SetTestProviderLocation is how a host feeds a fix, as on a device.
     /// </summary>
     public class LocationManager : Java.Lang.Object
     {
         public const string GpsProvider = "gps", NetworkProvider = "network";
 
         private static readonly List<KeyValuePair<string, ILocationListener>> listeners = new List<KeyValuePair<string, ILocationListener>>();
-        private readonly List<ILocationListener> _mine = new List<ILocationListener>();
 
         public void RequestLocationUpdates(string provider, long minTime, float minDistance, ILocationListener listener)
         {
-            lock (listeners) { listeners.Add(new KeyValuePair<string, ILocationListener>(provider, listener)); _mine.Add(listener); }
+            lock (listeners) { listeners.Add(new KeyValuePair<string, ILocationListener>(provider, listener)); }
         }
 
         public void SetTestProviderLocation(string provider, Location location)
@@ -59,9 +58,9 @@ namespace Android.Locations
             foreach (var listener in matched) listener.OnLocationChanged(location);
         }
 
-        protected override void Dispose(bool disposing)
+        public void RemoveUpdates(ILocationListener listener)
         {
-            lock (listeners) { listeners.RemoveAll(l => _mine.Contains(l.Value)); _mine.Clear(); }
+            lock (listeners) { listeners.RemoveAll(l => l.Value == listener); }
         }
     }
 }

@@ -181,6 +181,10 @@ public class AquariusTests
             AppAlarm.Set(0, action => calls.Add(action));
             Thread.Sleep(1500);
             Assert.Single(calls);
+
+            AppAlarm.Set(1, action => AppAlarm.Set(1, next => calls.Add("next " + next)));
+            Thread.Sleep(2600);
+            Assert.Equal("next Parking_Assistant", calls.Last());
         }
         finally { AppAlarm.Receiving = false; }
     }
@@ -221,6 +225,7 @@ public class AquariusTests
             peer.Send(buffer, peer.Receive(buffer), SocketFlags.None);
             Assert.True(Eventually(() => { lock (received) return Encoding.ASCII.GetString(received.ToArray()) == "hello"; }));
         }
+        Assert.True(Eventually(() => !client.Connected));
         client.Disconnect();
         Assert.False(client.Connected);
         server.Stop();
@@ -233,7 +238,14 @@ public class AquariusTests
         using (var stranger = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
         {
             var received = new List<string>();
-            var client = new AppNetClient(AppNetClient.Protocol.UDP, bytes => { lock (received) received.Add(Encoding.ASCII.GetString(bytes)); });
+            ManualResetEventSlim held = new ManualResetEventSlim(), waiting = new ManualResetEventSlim();
+            var client = new AppNetClient(AppNetClient.Protocol.UDP, bytes =>
+            {
+                string text = Encoding.ASCII.GetString(bytes);
+                lock (received) received.Add(text);
+                if (text == "hold") held.Wait();
+                if (text == "wait") waiting.Wait();
+            });
             ushort port = (ushort)((IPEndPoint)peer.Client.LocalEndPoint).Port;
             Assert.False(client.Connect("localhost", port));
             Assert.True(client.Connect("127.0.0.1", port));
@@ -249,6 +261,21 @@ public class AquariusTests
             client.Disconnect();
             Assert.False(client.Connected);
             Assert.True(client.Connect("127.0.0.1", port));
+
+            // Reconnecting while a callback still runs leaves one receive loop, which the next held
+            // callback stops.
+            peer.Send(Encoding.ASCII.GetBytes("hold"), 4, from);
+            Assert.True(Eventually(() => { lock (received) return received.Contains("hold"); }));
+            client.Disconnect();
+            Assert.True(client.Connect("127.0.0.1", port));
+            held.Set();
+            peer.Send(Encoding.ASCII.GetBytes("wait"), 4, from);
+            Assert.True(Eventually(() => { lock (received) return received.Contains("wait"); }));
+            peer.Send(Encoding.ASCII.GetBytes("next"), 4, from);
+            Thread.Sleep(300);
+            lock (received) Assert.DoesNotContain("next", received);
+            waiting.Set();
+            Assert.True(Eventually(() => { lock (received) return received.Contains("next"); }));
             client.Disconnect();
         }
     }

@@ -110,7 +110,7 @@ namespace Aquarius
                 player.SetVolume(_Volume, _Volume);
                 player.Prepare();
             }
-            catch (IOException)
+            catch (Exception)
             {
                 player.Release();
                 player = null;

@@ -199,12 +199,13 @@ namespace Aquarius
                 {
                     Android.OS.PowerManager pwrManager = (Android.OS.PowerManager)context.GetSystemService(Android.Content.Context.PowerService);
                     Android.OS.PowerManager.WakeLock wakeLock = pwrManager.NewWakeLock(Android.OS.WakeLockFlags.ScreenBright | Android.OS.WakeLockFlags.AcquireCausesWakeup, Class.Name);
-                    // The wake lock brightens and wakes the screen while the callback runs. It is
-                    // released after Cancel, which clears OnAlarm, so each alarm fires at most
-                    // once.
+                    // The wake lock brightens and wakes the screen while the callback runs. Cancel
+                    // clears OnAlarm before the callback, so each alarm fires at most once and the
+                    // callback may Set the next one.
                     wakeLock.Acquire();
-                    OnAlarm(rcvIntent.Action);
+                    Action<string> onAlarm = OnAlarm;
                     Cancel();
+                    onAlarm(rcvIntent.Action);
                     wakeLock.Release();
                     wakeLock.Dispose();
                     pwrManager.Dispose();
@@ -216,7 +217,7 @@ namespace Aquarius
         { 
             get { return instance != null; }
             // Has no effect while context is null. Setting true registers a fresh receiver and
-            // disposes any earlier instance first.
+            // unregisters and disposes any earlier instance first.
             set
             {
                 if (context != null)
@@ -225,6 +226,7 @@ namespace Aquarius
                     {
                         if (instance != null)
                         {
+                            context.UnregisterReceiver(instance);
                             instance.Dispose();
                             instance = null;
                         }

@@ -111,6 +111,7 @@ namespace Aquarius
         private UdpClient _udpSCK;
         private IPEndPoint _udpEP;
         private Action<byte[]> _onReceive;
+        private Thread _thdReceive;
 
         //####   公有属性
 
@@ -200,7 +201,9 @@ namespace Aquarius
             byte[] buffer;
             try
             {
-                while (Connected)
+                // A loop whose thread a later Connect has replaced ends too, so a quick Disconnect
+                // and Connect leave one loop.
+                while (Connected && _thdReceive == Thread.CurrentThread)
                 {
                     buffer = null;
 
@@ -224,6 +227,11 @@ namespace Aquarius
                                     else
                                         buffer = null;
                                 }
+                            }
+                            else if (_tcpSCK.Client.Poll(0, SelectMode.SelectRead) && _tcpSCK.Available == 0)
+                            {
+                                // Readable with nothing to read means that the peer closed the link.
+                                Disconnect();
                             }
                             break;
 
@@ -330,8 +338,8 @@ namespace Aquarius
                             {
                                 // The receive thread only starts when a callback was given, so
                                 // without one, nothing is ever read from the socket.
-                                Thread thdReceive = new Thread(new ThreadStart(Receiving));
-                                thdReceive.Start();
+                                _thdReceive = new Thread(new ThreadStart(Receiving));
+                                _thdReceive.Start();
                             }
 
                             return true;
@@ -356,8 +364,8 @@ namespace Aquarius
 
                         if (_onReceive != null)
                         {
-                            Thread thdReceive = new Thread(new ThreadStart(Receiving));
-                            thdReceive.Start();
+                            _thdReceive = new Thread(new ThreadStart(Receiving));
+                            _thdReceive.Start();
                         }
 
                         return true;

@@ -49,6 +49,11 @@ namespace Parking_Assistant
         private LocationManager _locationMgr = null;
 
         /// <summary>
+        /// GPS与网络的位置监听器
+        /// </summary>
+        private LocationListener _GPSListener = null, _NetworkListener = null;
+
+        /// <summary>
         /// 实时街景的图像数据
         /// </summary>
         private byte[] _streetView = null;
@@ -95,9 +100,9 @@ namespace Parking_Assistant
             // Both providers report at most once a second and only after a move of 10 metres. The
             // criteria built above are not passed to these calls.
             _locationMgr.RequestLocationUpdates(LocationManager.GpsProvider, 1000L, 
-                10f, new LocationListener(OnGPSLocation));
+                10f, _GPSListener = new LocationListener(OnGPSLocation));
             _locationMgr.RequestLocationUpdates(LocationManager.NetworkProvider, 1000L,
-                10f, new LocationListener(OnNetworkLocation));
+                10f, _NetworkListener = new LocationListener(OnNetworkLocation));
 
             // 将服务与Receiver连接起来
             AppAlarm.Receiving = true;
@@ -108,7 +113,9 @@ namespace Parking_Assistant
         /// </summary>
         public override void OnDestroy()
         {
-            // 释放定位管理器与定位条件
+            // 移除位置监听器，释放定位管理器与定位条件
+            _locationMgr.RemoveUpdates(_GPSListener);
+            _locationMgr.RemoveUpdates(_NetworkListener);
             _locationMgr.Dispose();
             _criteria.Dispose();
 
