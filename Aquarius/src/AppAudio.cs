@@ -46,7 +46,7 @@ namespace Aquarius
             {
                 if (curr < 0 || max <= 0) return 0;
                 if (curr >= max) return 100;
-                return (byte)((double)curr / (double)max * 100);
+                return (byte)((double)curr / max * 100);
             }
         }
 
@@ -72,7 +72,7 @@ namespace Aquarius
                 volume.Alarm = VolumeInfo.Calculate(manager.GetStreamMaxVolume(Stream.Alarm), manager.GetStreamVolume(Stream.Alarm));
                 volume.Notification = VolumeInfo.Calculate(manager.GetStreamMaxVolume(Stream.Notification), manager.GetStreamVolume(Stream.Notification));
                 // Any ringer mode other than Normal, silent or vibrate, counts as mute.
-                volume.IsMute = manager.RingerMode != RingerMode.Normal ? true : false;
+                volume.IsMute = manager.RingerMode != RingerMode.Normal;
                 return volume;
             }
         }

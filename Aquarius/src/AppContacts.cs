@@ -46,7 +46,7 @@ namespace Aquarius
                 _data = GetContacts(context, data);
             }
 
-            return _data == null ? false : true;
+            return _data != null;
         }
 
         /// <summary>

@@ -85,9 +85,7 @@ namespace Aquarius
                 if (parts == null || parts.Length < 2)
                     return null;
 
-                IPEndPoint ep = new IPEndPoint(IPAddress.Parse(parts[0]), int.Parse(parts[1]));
-
-                return ep;
+                return new IPEndPoint(IPAddress.Parse(parts[0]), int.Parse(parts[1]));
             }
             catch
             {

@@ -96,7 +96,7 @@ namespace Aquarius
             builder.SetSingleChoiceItems(_Items, -1, _OnSelect);
             builder.SetOnDismissListener(_OnExit);
             builder.SetNegativeButton(_Cancel.Trim(), _OnSelect);
-            Shown = builder.Show() != null ? true : false;
+            Shown = builder.Show() != null;
             return Shown;
         }
 
