@@ -179,11 +179,11 @@ namespace Android.App
             _onItem.OnClick(this, index);
         }
 
-        /// <summary>A tap on the negative button: its listener gets -2, then the dialog closes.</summary>
+        /// <summary>A tap on the negative button: its listener gets DialogButtonType.Negative, then the dialog closes.</summary>
         public void TapNegative()
         {
             StandIn.Device.Show("[dialog] tap negative");
-            if (_onNegative != null) _onNegative.OnClick(this, -2);
+            if (_onNegative != null) _onNegative.OnClick(this, (int)DialogButtonType.Negative);
             Dismiss();
         }
 

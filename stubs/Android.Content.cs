@@ -176,6 +176,11 @@ namespace Android.Content
         void Dismiss();
     }
 
+    public enum DialogButtonType
+    {
+        Negative = -2
+    }
+
     public interface IDialogInterfaceOnClickListener : Android.Runtime.IJavaObject
     {
         void OnClick(IDialogInterface dialog, int which);

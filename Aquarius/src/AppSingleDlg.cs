@@ -25,14 +25,14 @@ namespace Aquarius
             {
                 if (OnSelect != null)
                 {
-                    // An item index is 0 or more. The value -2 is the negative button, which
-                    // closes the dialog on its own, so there is no Cancel call for it.
+                    // An item index is 0 or more. DialogButtonType.Negative is the negative
+                    // button, which closes the dialog on its own, so there is no Cancel call for it.
                     if (which >= 0)
                     {
                         OnSelect(which);
                         dialog.Cancel();
                     }
-                    else if (which == -2)
+                    else if (which == (int)DialogButtonType.Negative)
                     {
                         OnSelect(which);
                     }
@@ -104,8 +104,8 @@ namespace Aquarius
         {
             if (!Initialized) return;
 
-            // Any index outside the list, including the -2 from the negative button, is treated as
-            // a cancel.
+            // Any index outside the list, including DialogButtonType.Negative from the negative
+            // button, is treated as a cancel.
             if (index >= 0 && index < _Items.Length)
             {
                 _OnConfirm(_Items[index]);
