@@ -96,17 +96,17 @@ namespace Aquarius
                 VolumeInfo volume = Volume;
                 // The quietest stream sets the level. Above 0.6 it is cut by 20%, below 0.4 it is
                 // raised by 20%; for example 0.3 becomes 0.36 and 0.9 becomes 0.72.
-                float _Volume = (float)volume.Min / 100;
-                if (_Volume > 0.6f)
+                float level = (float)volume.Min / 100;
+                if (level > 0.6f)
                 {
-                    _Volume *= 0.8f;
+                    level *= 0.8f;
                 }
-                else if (_Volume < 0.4f)
+                else if (level < 0.4f)
                 {
-                    _Volume *= 1.2f;
+                    level *= 1.2f;
                 }
 
-                player.SetVolume(_Volume, _Volume);
+                player.SetVolume(level, level);
                 player.Prepare();
             }
             catch (Exception)

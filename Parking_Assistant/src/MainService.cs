@@ -441,14 +441,14 @@ namespace Parking_Assistant
             {
                 // Spaces are stripped before splitting, so "31.2, 121.5" parses. Extra fields
                 // after the second are ignored, and a failed parse leaves 0,0 with no timestamp.
-                string[] arry = value.Replace(" ", "").Split(',');
-                if (arry != null && arry.Length > 1 && arry[0] != null && arry[1] != null)
+                string[] parts = value.Replace(" ", "").Split(',');
+                if (parts != null && parts.Length > 1 && parts[0] != null && parts[1] != null)
                 {
                     double latitude = 0d, longitude = 0d;
 
                     // 将字符串数据转换成double型数据，若转换成功，则有效化当前位置
-                    if (double.TryParse(arry[0], NumberStyles.Float, CultureInfo.InvariantCulture, out latitude) &&
-                        double.TryParse(arry[1], NumberStyles.Float, CultureInfo.InvariantCulture, out longitude))
+                    if (double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out latitude) &&
+                        double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out longitude))
                     {
                         Latitude = latitude;
                         Longitude = longitude;
