@@ -164,14 +164,14 @@ namespace Parking_Assistant
                             // returns nothing.
                             if (_streetView == null) { break; }
 
-                            Message mb = new Message();
-                            mb.What = (int)Behavior.GetStreetView;
+                            Message message = new Message();
+                            message.What = (int)Behavior.GetStreetView;
 
-                            Android.OS.Bundle bdlb = new Android.OS.Bundle();
-                            bdlb.PutByteArray(Behavior.GetStreetView.ToString().Trim(), _streetView);
+                            Android.OS.Bundle bundle = new Android.OS.Bundle();
+                            bundle.PutByteArray(Behavior.GetStreetView.ToString().Trim(), _streetView);
 
-                            mb.Data = bdlb;
-                            MainActivity.msgHandler.SendMessage(mb); // 将消息传给主UI线程
+                            message.Data = bundle;
+                            MainActivity.msgHandler.SendMessage(message); // 将消息传给主UI线程
                             break;
 
                         case Behavior.UpdateStreetView:
@@ -253,29 +253,29 @@ namespace Parking_Assistant
                 // GetLastKnownLocation gives no reply until then.
                 if (_GPSLocation != null || _NetworkLocation != null)
                 {
-                    Message ma = new Message();
-                    ma.What = (int)Behavior.GetLastKnownLocation;
+                    Message message = new Message();
+                    message.What = (int)Behavior.GetLastKnownLocation;
 
-                    Android.OS.Bundle bdla = new Android.OS.Bundle();
+                    Android.OS.Bundle bundle = new Android.OS.Bundle();
 
                     if (_NetworkLocation == null)
                     {
-                        bdla.PutByteArray(Behavior.GetLastKnownLocation.ToString().Trim(), _GPSLocation.ToBytes());
+                        bundle.PutByteArray(Behavior.GetLastKnownLocation.ToString().Trim(), _GPSLocation.ToBytes());
                     }
                     else if (_GPSLocation == null)
                     {
-                        bdla.PutByteArray(Behavior.GetLastKnownLocation.ToString().Trim(), _NetworkLocation.ToBytes());
+                        bundle.PutByteArray(Behavior.GetLastKnownLocation.ToString().Trim(), _NetworkLocation.ToBytes());
                     }
                     else
                     {
                         // With both fixes present, the newer one by Timestamp is sent. On equal
                         // timestamps the GPS position wins.
-                        bdla.PutByteArray(Behavior.GetLastKnownLocation.ToString().Trim(),
+                        bundle.PutByteArray(Behavior.GetLastKnownLocation.ToString().Trim(),
                             (_GPSLocation.Timestamp < _NetworkLocation.Timestamp ? _NetworkLocation : _GPSLocation).ToBytes());
                     }
 
-                    ma.Data = bdla;
-                    MainActivity.msgHandler.SendMessage(ma);
+                    message.Data = bundle;
+                    MainActivity.msgHandler.SendMessage(message);
                 }
             }
             catch { }
@@ -287,14 +287,14 @@ namespace Parking_Assistant
             if(string.IsNullOrEmpty(action)) { action = string.Empty; }
             
             // 显示闹钟的字符
-            Message ma = new Message();
-            ma.What = (int)Behavior.SetAlarm;
+            Message message = new Message();
+            message.What = (int)Behavior.SetAlarm;
 
-            Android.OS.Bundle bdla = new Android.OS.Bundle();
-            bdla.PutString(Behavior.SetAlarm.ToString().Trim(), action);
+            Android.OS.Bundle bundle = new Android.OS.Bundle();
+            bundle.PutString(Behavior.SetAlarm.ToString().Trim(), action);
 
-            ma.Data = bdla;
-            MainActivity.msgHandler.SendMessage(ma);
+            message.Data = bundle;
+            MainActivity.msgHandler.SendMessage(message);
         }
 
         /// <summary>
@@ -310,14 +310,14 @@ namespace Parking_Assistant
                     // 根据指定的url从网络上获取街道图像
                     _streetView = Global.Download(para.ToString().Trim());
 
-                    Message mu = new Message();
-                    mu.What = (int)Behavior.UpdateStreetView;
+                    Message message = new Message();
+                    message.What = (int)Behavior.UpdateStreetView;
 
-                    Android.OS.Bundle bdlu = new Android.OS.Bundle();
-                    bdlu.PutByteArray(Behavior.UpdateStreetView.ToString().Trim(), _streetView);
+                    Android.OS.Bundle bundle = new Android.OS.Bundle();
+                    bundle.PutByteArray(Behavior.UpdateStreetView.ToString().Trim(), _streetView);
 
-                    mu.Data = bdlu;
-                    MainActivity.msgHandler.SendMessage(mu); // 将更新信号传给主UI线程
+                    message.Data = bundle;
+                    MainActivity.msgHandler.SendMessage(message); // 将更新信号传给主UI线程
                 }
             }
             catch (Exception ex)
