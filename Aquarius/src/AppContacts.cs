@@ -61,9 +61,6 @@ namespace Aquarius
             ContactInfo[] contacts = GetContacts(Type);
             if (contacts != null && contacts.Length > 0)
             {
-                // ushort is never negative, so the lower clamp has no effect; only the upper bound
-                // matters.
-                index = Math.Max(index, (ushort)0);
                 index = Math.Min(index, (ushort)(contacts.Length - 1));
                 contact = contacts[index];
             }
@@ -79,7 +76,6 @@ namespace Aquarius
             ContactInfo[] contacts = GetContacts();
             if (contacts != null && contacts.Length > 0)
             {
-                index = Math.Max(index, (ushort)0);
                 index = Math.Min(index, (ushort)(contacts.Length - 1));
                 contact = contacts[index];
             }
